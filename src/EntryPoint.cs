@@ -64,25 +64,25 @@ namespace Plugin
                 .Enrich.WithProperty("SourceName", "plugin")
                 .Enrich.WithProperty("ReleaseVersion", "0.8.4")
                 .Enrich.WithProperty("ReleaseType", "dev")
-                .WriteTo.Sentry(item =>
+                .WriteTo.Sentry(options =>
                 {
-                    item.Dsn = "https://00000000000000000000000000000000@sentry.example/1";
-                    item.SendDefaultPii = true;
-                    item.StackTraceMode = Sentry.StackTraceMode.Enhanced;
+                    options.Dsn = "https://00000000000000000000000000000000@sentry.example/1";
+                    options.SendDefaultPii = true;
+                    options.StackTraceMode = Sentry.StackTraceMode.Enhanced;
                     // Only Information and above become breadcrumbs, and only Warning and above
                     // become Sentry events, so the start message at 36 is sent as an event.
-                    item.MaxBreadcrumbs = 300;
-                    item.Environment = "dev";
-                    item.Release = "0.8.4";
-                    item.MinimumBreadcrumbLevel = Serilog.Events.LogEventLevel.Information;
-                    item.MinimumEventLevel = Serilog.Events.LogEventLevel.Warning;
+                    options.MaxBreadcrumbs = 300;
+                    options.Environment = "dev";
+                    options.Release = "0.8.4";
+                    options.MinimumBreadcrumbLevel = Serilog.Events.LogEventLevel.Information;
+                    options.MinimumEventLevel = Serilog.Events.LogEventLevel.Warning;
 
-                    item.DefaultTags.Add("ProjectName", "iiko-fps");
-                    item.DefaultTags.Add("SourceName", "plugin");
-                    item.DefaultTags.Add("ReleaseVersion", "0.8.4");
-                    item.DefaultTags.Add("ReleaseType", "dev");
+                    options.DefaultTags.Add("ProjectName", "iiko-fps");
+                    options.DefaultTags.Add("SourceName", "plugin");
+                    options.DefaultTags.Add("ReleaseVersion", "0.8.4");
+                    options.DefaultTags.Add("ReleaseType", "dev");
 
-                    AddIikoTags(item);
+                    AddIikoTags(options);
                 })
                 .WriteTo.IikoSink()
                 .CreateLogger();
@@ -92,15 +92,15 @@ namespace Plugin
         /// Calls the host API while the logger is built, so a failure here stops logging setup and
         /// the whole start.
         /// </summary>
-        private static void AddIikoTags(Sentry.Serilog.SentrySerilogOptions item)
+        private static void AddIikoTags(Sentry.Serilog.SentrySerilogOptions options)
         {
             var terminal = Resto.Front.Api.PluginContext.Operations.GetHostTerminal();
-            item.DefaultTags.Add("TerminalId", terminal.Id.ToString());
-            item.DefaultTags.Add("TerminalName", terminal.Name);
+            options.DefaultTags.Add("TerminalId", terminal.Id.ToString());
+            options.DefaultTags.Add("TerminalName", terminal.Name);
 
             var restaurant = Resto.Front.Api.PluginContext.Operations.GetHostRestaurant();
-            item.DefaultTags.Add("CompanyName", restaurant.CompanyName);
-            item.DefaultTags.Add("DepartmentId", restaurant.DepartmentId.ToString());
+            options.DefaultTags.Add("CompanyName", restaurant.CompanyName);
+            options.DefaultTags.Add("DepartmentId", restaurant.DepartmentId.ToString());
         }
 
         /// <summary>
