@@ -70,7 +70,7 @@ namespace Plugin
                     options.SendDefaultPii = true;
                     options.StackTraceMode = Sentry.StackTraceMode.Enhanced;
                     // Only Information and above become breadcrumbs, and only Warning and above
-                    // become Sentry events, so the start message at 36 is sent as an event.
+                    // become Sentry events, so the start message at Warning is sent as an event.
                     options.MaxBreadcrumbs = 300;
                     options.Environment = "dev";
                     options.Release = "0.8.4";
